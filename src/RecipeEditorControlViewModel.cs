@@ -16,7 +16,6 @@ using System.Xml;
 using Torrozo.Controls.RecipeCompare;
 using Torrozo.UI.RecipeEditor.Core;
 using Torrozo.UI.RecipeEditor.View;
-using ExcelLibrary.BinaryFileFormat;
 using ExcelLibrary.SpreadSheet;
 using Microsoft.Win32;
 using Xceed.Wpf.DataGrid;
