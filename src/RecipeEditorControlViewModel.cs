@@ -1940,7 +1940,6 @@ namespace Torrozo.UI.RecipeEditor
                             cell.FontWeight = FontWeights.Normal;
                             cell.IsHidden = false;
                             cell.InvokePropertyChanged();
-                            cell.IsMasked = !isVariableNeeded;
                         }
                         else
                         {
@@ -1985,8 +1984,6 @@ namespace Torrozo.UI.RecipeEditor
                                 cell.IsHidden = true;
                             else
                                 cell.IsHidden = false;
-
-                            cell.IsMasked = !isVariableNeeded;
 
                             cell.InvokePropertyChanged();
                         }
