@@ -1,7 +1,5 @@
 // Small working replacements for the parts of Xceed's WPF toolkit that the recipe editor uses,
 // built on WPF's own controls; the toolkit is served by no registry here.
-using System;
-using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Windows;
@@ -22,19 +20,22 @@ namespace Xceed.Wpf.Toolkit
     public class DropDownButton : Button
     {
         public static readonly DependencyProperty DropDownContentProperty =
-            DependencyProperty.Register("DropDownContent", typeof(object), typeof(DropDownButton));
+            DependencyProperty.Register("DropDownContent", typeof(object), typeof(DropDownButton),
+                new PropertyMetadata(null, (d, e) => ((DropDownButton)d)._popupBorder.Child = e.NewValue as UIElement));
 
         public static readonly DependencyProperty IsOpenProperty =
             DependencyProperty.Register("IsOpen", typeof(bool), typeof(DropDownButton));
 
+        /// <summary>
+        /// Holds the content as a logical child of the popup, which takes the button's DataContext.
+        /// </summary>
+        private readonly Border _popupBorder = new Border { Background = SystemColors.WindowBrush, BorderBrush = SystemColors.ActiveBorderBrush, BorderThickness = new Thickness(1) };
+
         public DropDownButton()
         {
-            var popup = new Popup { PlacementTarget = this, StaysOpen = false };
+            var popup = new Popup { PlacementTarget = this, StaysOpen = false, Child = _popupBorder };
             popup.SetBinding(Popup.IsOpenProperty, new Binding("IsOpen") { Source = this, Mode = BindingMode.TwoWay });
             popup.SetBinding(DataContextProperty, new Binding("DataContext") { Source = this });
-            var presenter = new ContentPresenter();
-            presenter.SetBinding(ContentPresenter.ContentProperty, new Binding("DropDownContent") { Source = this });
-            popup.Child = new Border { Child = presenter, Background = SystemColors.WindowBrush, BorderBrush = SystemColors.ActiveBorderBrush, BorderThickness = new Thickness(1) };
         }
 
         public object DropDownContent
