@@ -1,5 +1,6 @@
 // Small working replacements for the parts of Xceed's WPF toolkit that the recipe editor uses,
 // built on WPF's own controls; the toolkit is served by no registry here.
+using System;
 using System.IO;
 using System.Text;
 using System.Windows;
@@ -103,6 +104,107 @@ namespace Xceed.Wpf.Toolkit
                 return;
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(text)))
                 new TextRange(document.ContentStart, document.ContentEnd).Load(stream, DataFormats.Rtf);
+        }
+    }
+
+    /// <summary>
+    /// WPF's text box with a two-way bindable Value that follows the text. Text that does not
+    /// parse leaves Value as it is.
+    /// </summary>
+    public abstract class ValueTextBox : TextBox
+    {
+        private readonly DependencyProperty _valueProperty;
+        private bool _readingText;
+
+        protected ValueTextBox(DependencyProperty valueProperty)
+        {
+            _valueProperty = valueProperty;
+        }
+
+        protected static DependencyProperty RegisterValue(Type valueType, Type ownerType)
+        {
+            return DependencyProperty.Register("Value", valueType, ownerType,
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged));
+        }
+
+        private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var box = (ValueTextBox)d;
+            if (!box._readingText)
+                box.Text = box.Format(e.NewValue);
+        }
+
+        protected abstract string Format(object value);
+
+        /// <summary>
+        /// Returns null when the text does not parse.
+        /// </summary>
+        protected abstract object Parse(string text);
+
+        protected override void OnTextChanged(TextChangedEventArgs e)
+        {
+            base.OnTextChanged(e);
+            var value = Parse(Text);
+            if (value == null)
+                return;
+            _readingText = true;
+            SetCurrentValue(_valueProperty, value);
+            _readingText = false;
+        }
+    }
+
+    public class DecimalUpDown : ValueTextBox
+    {
+        public static readonly DependencyProperty ValueProperty = RegisterValue(typeof(decimal?), typeof(DecimalUpDown));
+
+        public DecimalUpDown() : base(ValueProperty)
+        {
+        }
+
+        public decimal? Value
+        {
+            get { return (decimal?)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
+        }
+
+        protected override string Format(object value)
+        {
+            return value?.ToString();
+        }
+
+        protected override object Parse(string text)
+        {
+            decimal value;
+            return decimal.TryParse(text, out value) ? (object)value : null;
+        }
+    }
+
+    /// <summary>
+    /// Edits the time of day of Value as h:m:s text.
+    /// </summary>
+    public class TimePicker : ValueTextBox
+    {
+        public static readonly DependencyProperty ValueProperty = RegisterValue(typeof(DateTime?), typeof(TimePicker));
+
+        public TimePicker() : base(ValueProperty)
+        {
+        }
+
+        public DateTime? Value
+        {
+            get { return (DateTime?)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
+        }
+
+        protected override string Format(object value)
+        {
+            return ((DateTime?)value)?.ToString("HH:mm:ss");
+        }
+
+        protected override object Parse(string text)
+        {
+            DateTime value;
+            return DateTime.TryParse(text, out value) ? (object)value : null;
         }
     }
 }
