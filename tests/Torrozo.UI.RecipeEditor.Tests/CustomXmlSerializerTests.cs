@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Xml;
 using Torrozo.Controls.RecipeCompare;
 using Torrozo.UI.RecipeEditor.Core;
 using Xunit;
@@ -10,43 +9,26 @@ namespace Torrozo.UI.RecipeEditor.Tests
 {
     public class CustomXmlSerializerTests
     {
-        private static List<Item> MapItems()
-        {
-            return new List<Item> { new Item { No = "Etch", Name = "EtchA" }, new Item { No = "Depo", Name = "DepoB" } };
-        }
-
-        private static void AssertSameItems(List<Item> expected, List<Item> actual)
-        {
-            Assert.Equal(expected.Count, actual.Count);
-            for (int i = 0; i < expected.Count; i++)
-            {
-                Assert.Equal(expected[i].No, actual[i].No);
-                Assert.Equal(expected[i].Name, actual[i].Name);
-            }
-        }
-
         [Fact]
-        public void FileWrittenBySerializeReadsBack()
+        public void MapFileBesideTheProgramNamesATemplateThere()
         {
-            var path = Path.GetTempFileName();
-            try
-            {
-                CustomXmlSerializer.Serialize(MapItems(), path);
+            var dir = AppDomain.CurrentDomain.BaseDirectory;
 
-                AssertSameItems(MapItems(), CustomXmlSerializer.Deserialize<List<Item>>(new FileInfo(path)));
-            }
-            finally
-            {
-                File.Delete(path);
-            }
+            var list = CustomXmlSerializer.Deserialize<List<Item>>(new FileInfo(Path.Combine(dir, "map.xml")));
+
+            var item = Assert.Single(list);
+            Assert.Equal("EpiGrowth", item.Name);
+            Assert.True(File.Exists(Path.Combine(dir, "Config", item.No + ".xml")));
         }
 
         [Fact]
         public void StringFormRoundTrips()
         {
-            string xml = CustomXmlSerializer.Serialize(MapItems());
+            var items = new List<Item> { new Item { No = "Etch", Name = "EtchA" }, new Item { No = "Depo", Name = "DepoB" } };
 
-            AssertSameItems(MapItems(), CustomXmlSerializer.Deserialize<List<Item>>(xml));
+            var read = CustomXmlSerializer.Deserialize<List<Item>>(CustomXmlSerializer.Serialize(items));
+
+            Assert.Equal(new[] { "Etch:EtchA", "Depo:DepoB" }, read.ConvertAll(item => item.No + ":" + item.Name));
         }
 
         [Fact]
