@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RecipeEditorExample
+{
+    public partial class App : Application
+    {
+    }
+}
