@@ -143,8 +143,8 @@ namespace Torrozo.UI.RecipeEditor
             currentDictionary = dictionaryList.FirstOrDefault(d => d.Source.OriginalString == requestedCulture);
             dictionaryList.Remove(currentDictionary);
 
-            dictionaryList.Add(Application.LoadComponent(
-                new Uri(requestedCulture, UriKind.Relative)) as ResourceDictionary);
+            // The Source lets the next switch find and remove this dictionary.
+            dictionaryList.Add(new ResourceDictionary { Source = new Uri(requestedCulture, UriKind.Relative) });
 
             // Re-adding in list order puts the new language last, and later merged dictionaries
             // win on duplicate keys.
