@@ -101,6 +101,7 @@ namespace Torrozo.UI.RecipeEditor
             catch (Exception ex)
             {               
                 Debug.WriteLine(ex.Message);
+                MessageBox.Show(ex.Message, "New recipe failed", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

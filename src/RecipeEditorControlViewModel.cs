@@ -1350,7 +1350,7 @@ namespace Torrozo.UI.RecipeEditor
                 {
                     String parentRowName = catalog.Attributes["DisplayName"].Value;
                     // Catalog and group DisplayNames are dictionary keys. A duplicate name makes
-                    // Add throw, and the load stops in the catch below with only a debug message.
+                    // Add throw, and the load stops and throws on to the caller.
                     _recipeReadingFormat.Add(parentRowName, new Dictionary<string, List<RecipeVariableDefine>>());
                     foreach (XmlElement paragraph in catalog.SelectNodes("Group"))
                     {
@@ -1561,11 +1561,14 @@ namespace Torrozo.UI.RecipeEditor
             catch (Exception cc)
             {
                 Debug.WriteLine(cc.Message);
+                throw;
             }
-
-            // Reached even after a failed load, so the busy state is always cleared.
-            IsBusy = false;
-            InvokePropertyChanged("IsBusy");
+            finally
+            {
+                // Reached even after a failed load, so the busy state is always cleared.
+                IsBusy = false;
+                InvokePropertyChanged("IsBusy");
+            }
         }
 
         /// <summary>
