@@ -358,7 +358,7 @@ namespace Torrozo.UI.RecipeEditor
                 }
                 // Hours are total hours and may pass 24. Minutes and seconds are not padded:
                 // "10:30:00" plus "15:45:30" shows 26:15:30, and "01:05:03" alone shows 1:5:3.
-                return string.Format("共{0}步，总时间{1}:{2}:{3}", data.Count, (int)totalTime.TotalHours, totalTime.Minutes, totalTime.Seconds);
+                return string.Format("共{0}步，总时间{1}:{2}:{3}", data[timeIndex].RecipeItems.Count, (int)totalTime.TotalHours, totalTime.Minutes, totalTime.Seconds);
             }
             catch (Exception ex)
             {
