@@ -45,8 +45,9 @@ namespace Torrozo.UI.RecipeEditor.View
                 RecipeHead.PumpDownLimit = pumpDownLimit.Text;
                 RecipeHead.PurgeActive = purgeActive.IsChecked == true ? "true" : "false";
                 RecipeHead.SubstrateTemp = substrateTemp.Text;
-                RecipeHead.PumpingPinState = ((ComboBoxItem)pumpingPinState.SelectedItem).Content.ToString();
-                RecipeHead.PinStateAfterVent = ((ComboBoxItem)PinStateAfterVent.SelectedItem).Content.ToString();
+                // A pin state left unselected keeps its stored text.
+                RecipeHead.PumpingPinState = (pumpingPinState.SelectedItem as ComboBoxItem)?.Content.ToString() ?? RecipeHead.PumpingPinState;
+                RecipeHead.PinStateAfterVent = (PinStateAfterVent.SelectedItem as ComboBoxItem)?.Content.ToString() ?? RecipeHead.PinStateAfterVent;
                 RecipeHead.PinDownPressure = pinDownPressure.Text;
             }
 
