@@ -52,7 +52,7 @@ namespace Torrozo.UI.RecipeEditor.View
         /// <summary>
         /// Splits on '\' and drops empty parts. Each part must avoid \ / : * ? " &lt; &gt; | and
         /// have no leading or trailing space; inner spaces are allowed. Example: "Run A\Step 1"
-        /// passes, "Run A " fails.
+        /// passes, "Run A " fails, and so does a name with no parts at all.
         /// </summary>
         private bool IsValidFileName(String strIn)  // 验证文件名
         {
@@ -63,7 +63,7 @@ namespace Torrozo.UI.RecipeEditor.View
                 if (!regex.IsMatch(file))
                     return false;
             }
-            return true;
+            return separatedFileNames.Length > 0;
         }
     }
 }
