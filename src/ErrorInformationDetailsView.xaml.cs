@@ -12,12 +12,12 @@ namespace Torrozo.UI.RecipeEditor
         /// <summary>
         /// The private static lazily created instance.
         /// </summary>
-        private static readonly Lazy<ErrorInformationDetailsView> _instace = new Lazy<ErrorInformationDetailsView>(() => new ErrorInformationDetailsView());
+        private static readonly Lazy<ErrorInformationDetailsView> _instance = new Lazy<ErrorInformationDetailsView>(() => new ErrorInformationDetailsView());
 
         /// <summary>
         /// Gets the only instance of ErrorInformationDetailsView.
         /// </summary>
-        public static ErrorInformationDetailsView Instance => _instace.Value;
+        public static ErrorInformationDetailsView Instance => _instance.Value;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ErrorInformationDetailsView"/> class.

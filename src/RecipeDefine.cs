@@ -24,7 +24,7 @@ namespace Torrozo.UI.RecipeEditor
         CheckBox = 6
     }
 
-    public class RecipePredefine123
+    public class RecipePredefine
     {
         public double MaxTempRampUpRate { get; set; }
         public double MaxTempRampDownRate { get; set; }

@@ -12,9 +12,9 @@ namespace Torrozo.UI.RecipeEditor
         /// One shared window, created on first read of Instance. Being a Window, that first read
         /// must happen on the UI thread.
         /// </summary>
-        private static readonly Lazy<RecipeHelpView> _instace = new Lazy<RecipeHelpView>(() => new RecipeHelpView(),isThreadSafe: true);
+        private static readonly Lazy<RecipeHelpView> _instance = new Lazy<RecipeHelpView>(() => new RecipeHelpView(),isThreadSafe: true);
 
-        public static RecipeHelpView Instance => _instace.Value;
+        public static RecipeHelpView Instance => _instance.Value;
 
         /// <summary>
         /// Hiding and cancelling keeps the single instance reusable, because WPF cannot show a
