@@ -201,8 +201,8 @@ namespace Torrozo.UI.RecipeEditor
 
             CreateRecipeList = new List<Tuple<string, string>>();
             OpenRecipeList = new List<Tuple<string, string>>();
-            var definedRecipeVarations = GetDefinedRecipeVariations();
-            foreach (var variation in definedRecipeVarations)
+            var definedRecipeVariations = GetDefinedRecipeVariations();
+            foreach (var variation in definedRecipeVariations)
             {
                 CreateRecipeList.Add(new Tuple<string, string>("配置：" + variation, variation));
                 OpenRecipeList.Add(new Tuple<string, string>("转换为配置：" + variation, variation));
@@ -854,8 +854,8 @@ namespace Torrozo.UI.RecipeEditor
                 RecipeRows[0].RecipeItems.Count == 0)
                 return string.Empty;
 
-            XmlDocument _recipeDoc = new XmlDocument();
-            var root = _recipeDoc.CreateElement("TableRecipeData");
+            XmlDocument recipeDoc = new XmlDocument();
+            var root = recipeDoc.CreateElement("TableRecipeData");
             root.SetAttribute("RecipeVersion", this.RecipeHead.RecipeVariation);
             root.SetAttribute("CreatedBy", this.RecipeHead.CreatedBy);
             root.SetAttribute("CreationTime", this.RecipeHead.CreationTime);
@@ -903,13 +903,13 @@ namespace Torrozo.UI.RecipeEditor
 
             root.SetAttribute("Barcode", this.RecipeHead.Barcode);
             root.SetAttribute("Description", this.RecipeHead.Description);
-            _recipeDoc.AppendChild(root);
+            recipeDoc.AppendChild(root);
 
             // One Step element per grid column. The module paths below build the child elements
             // inside it.
             for (int i = 0; i < RecipeRows[0].RecipeItems.Count; i++)
             {
-                var stepRoot = _recipeDoc.CreateElement("Step");
+                var stepRoot = recipeDoc.CreateElement("Step");
                 root.AppendChild(stepRoot);
 
                 //所有变量保存的节点路径
@@ -932,7 +932,7 @@ namespace Torrozo.UI.RecipeEditor
                             var tmpNode = parentNode.SelectSingleNode(paths[j]) as XmlElement;
                             if (tmpNode == null)
                             {
-                                var nodeN = _recipeDoc.CreateElement(paths[j]);
+                                var nodeN = recipeDoc.CreateElement(paths[j]);
                                 parentNode.AppendChild(nodeN);
                                 parentNode = nodeN;
                             }
@@ -975,7 +975,7 @@ namespace Torrozo.UI.RecipeEditor
             }
 
 
-            return _recipeDoc.OuterXml;
+            return recipeDoc.OuterXml;
         }
 
         private void ExpandGroups()
@@ -1308,15 +1308,15 @@ namespace Torrozo.UI.RecipeEditor
                 _currentRecipeFormatContent = recipeFormatDoc.OuterXml;
 
                 //加载Recipe格式定义，格式文件中的可用性验证已经执行过了
-                String newRecipeVarationName =
+                String newRecipeVariationName =
                     recipeFormatDoc.SelectSingleNode("TableRecipeFormat").Attributes["RecipeVersion"].Value;
                 // Copied steps carry definitions and a row count from the old format, so they are
                 // dropped when the variation changes.
-                if (String.Compare(newRecipeVarationName, _currentRecipeVariationName) != 0)
+                if (String.Compare(newRecipeVariationName, _currentRecipeVariationName) != 0)
                 {
                     _copiedColumnDatas.Clear();
                 }
-                _currentRecipeVariationName = newRecipeVarationName;
+                _currentRecipeVariationName = newRecipeVariationName;
 
 
                 _preDefinedRecipeVars = new Dictionary<string, string>();
@@ -1487,8 +1487,8 @@ namespace Torrozo.UI.RecipeEditor
                 // Values are read from the Step element, its children and its grandchildren;
                 // deeper elements are ignored. An attribute name repeated across these levels
                 // makes Add throw and aborts the load.
-                var steNodes = recipeDocContent.SelectNodes("/TableRecipeData/Step");
-                foreach (XmlElement stepNode in steNodes)
+                var stepNodes = recipeDocContent.SelectNodes("/TableRecipeData/Step");
+                foreach (XmlElement stepNode in stepNodes)
                 {                    
                     var currentRowDic = new Dictionary<String, String>();
                     rowDic.Add(currentRowDic);
@@ -1519,13 +1519,13 @@ namespace Torrozo.UI.RecipeEditor
                 {
                     foreach (var groupName in _recipeReadingFormat[categoryGroupName].Keys)
                     {
-                        foreach (var recipeRowDic in _recipeReadingFormat[categoryGroupName][groupName])
+                        foreach (var variableDefine in _recipeReadingFormat[categoryGroupName][groupName])
                         {
                             var recipeRowData = new RecipeRow() //绑定视图的数据
                             {
                                 CatalogName = categoryGroupName,
-                                FriendlyName = recipeRowDic.FriendlyName,
-                                TechnicalName = recipeRowDic.TechnicalName
+                                FriendlyName = variableDefine.FriendlyName,
+                                TechnicalName = variableDefine.TechnicalName
                             };
 
                             // One column per Step element in the file. A variable missing from a
@@ -1533,10 +1533,10 @@ namespace Torrozo.UI.RecipeEditor
                             for (var i = 0; i < rowDic.Count; i++)
                             {
                                 var cell = new SmartCellData();
-                                cell.RecipeVariableDefine = recipeRowDic; //本身的定义信息
-                                if (rowDic[i].ContainsKey(recipeRowDic.TechnicalName))
+                                cell.RecipeVariableDefine = variableDefine; //本身的定义信息
+                                if (rowDic[i].ContainsKey(variableDefine.TechnicalName))
                                 {
-                                    cell.Value = rowDic[i][recipeRowDic.TechnicalName];
+                                    cell.Value = rowDic[i][variableDefine.TechnicalName];
                                 }
                                 else
                                     cell.Value = "n/a"; //表格中没有这个变量
@@ -1546,7 +1546,7 @@ namespace Torrozo.UI.RecipeEditor
 
                             // A ControlName that appears twice in the format makes this Add throw
                             // and aborts the load.
-                            RowVarNameDic.Add(recipeRowDic.TechnicalName, rowIndex);
+                            RowVarNameDic.Add(variableDefine.TechnicalName, rowIndex);
                             rowIndex++;
                         }
                     }
@@ -1999,20 +1999,20 @@ namespace Torrozo.UI.RecipeEditor
                 //六次循环嵌套结构检查
 
                 //1.查找循环变量行索引
-                int groupRowsCount = -1;
+                int loopRowIndex = -1;
                 for (int j = 0; j < RecipeRows.Count; j++)
                 {
                     if (RecipeRows[j].TechnicalName == "Loop")
                     {
-                        groupRowsCount = j;
+                        loopRowIndex = j;
                         break;
                     }
                 }
 
                 //查找有没有缺失Loop Start的步骤
-                for (int j = 0; j < RecipeRows[groupRowsCount].RecipeItems.Count; j++)
+                for (int j = 0; j < RecipeRows[loopRowIndex].RecipeItems.Count; j++)
                 {
-                    SmartCellData cell = RecipeRows[groupRowsCount].RecipeItems[j];
+                    SmartCellData cell = RecipeRows[loopRowIndex].RecipeItems[j];
 
                     // Only "Loop N" (digits), "Loop End" or blank are valid. A second "Loop N"
                     // before "Loop End" is flagged, so loops cannot nest in this grid.
@@ -2025,7 +2025,7 @@ namespace Torrozo.UI.RecipeEditor
                         string tmpErrInfo = string.Format("Value '{0}' not valid", cell.Value);
                         cell.ErrInfo = tmpErrInfo;
                         cell.Background = Brushes.Pink;
-                        Errors.Add(new Tuple<Int32, Int32, String, string>(groupRowsCount, j, cell.RecipeVariableDefine.FriendlyName, tmpErrInfo));
+                        Errors.Add(new Tuple<Int32, Int32, String, string>(loopRowIndex, j, cell.RecipeVariableDefine.FriendlyName, tmpErrInfo));
 
                     }
 
@@ -2034,15 +2034,15 @@ namespace Torrozo.UI.RecipeEditor
                         string tmpErrInfo = "Loop Start 缺失";
                         cell.ErrInfo = tmpErrInfo;
                         cell.Background = Brushes.Pink;
-                        Errors.Add(new Tuple<Int32, Int32, String, string>(groupRowsCount, j, cell.RecipeVariableDefine.FriendlyName, tmpErrInfo));
+                        Errors.Add(new Tuple<Int32, Int32, String, string>(loopRowIndex, j, cell.RecipeVariableDefine.FriendlyName, tmpErrInfo));
                         continue;
                     }
 
                     if (isStart)
                     {
-                        for (int k = j + 1; k < RecipeRows[groupRowsCount].RecipeItems.Count; k++)
+                        for (int k = j + 1; k < RecipeRows[loopRowIndex].RecipeItems.Count; k++)
                         {
-                            cell = RecipeRows[groupRowsCount].RecipeItems[k];
+                            cell = RecipeRows[loopRowIndex].RecipeItems[k];
                             isStart = Regex.IsMatch(cell.Value, @"^Loop\x20\d+$");
                             isEnd = Regex.IsMatch(cell.Value, @"^Loop End$");
                             isEmpty = String.IsNullOrWhiteSpace(cell.Value);
@@ -2051,7 +2051,7 @@ namespace Torrozo.UI.RecipeEditor
                                 string tmpErrInfo = string.Format("Value '{0}' not valid", cell.Value);
                                 cell.ErrInfo = tmpErrInfo;
                                 cell.Background = Brushes.Pink;
-                                Errors.Add(new Tuple<Int32, Int32, String, string>(groupRowsCount, k, cell.RecipeVariableDefine.FriendlyName, tmpErrInfo));
+                                Errors.Add(new Tuple<Int32, Int32, String, string>(loopRowIndex, k, cell.RecipeVariableDefine.FriendlyName, tmpErrInfo));
 
                             }
 
@@ -2060,7 +2060,7 @@ namespace Torrozo.UI.RecipeEditor
                                 string tmpErrInfo = "前面循环没有结束，不能设置新的Loop Start标志";
                                 cell.ErrInfo = tmpErrInfo;
                                 cell.Background = Brushes.Pink;
-                                Errors.Add(new Tuple<Int32, Int32, String, string>(groupRowsCount, k, cell.RecipeVariableDefine.FriendlyName, tmpErrInfo));
+                                Errors.Add(new Tuple<Int32, Int32, String, string>(loopRowIndex, k, cell.RecipeVariableDefine.FriendlyName, tmpErrInfo));
                             }
 
                             if (isEnd)
@@ -2071,7 +2071,7 @@ namespace Torrozo.UI.RecipeEditor
                                     // Pink is kept on cells that already carry an error. Only
                                     // error-free cells inside a matched Start..End span turn
                                     // green.
-                                    var cellN = RecipeRows[groupRowsCount].RecipeItems[n];
+                                    var cellN = RecipeRows[loopRowIndex].RecipeItems[n];
                                     if (cellN.Background == Brushes.Transparent)
                                         cellN.Background = Brushes.LightGreen;
                                     cellN.InvokePropertyChanged();
@@ -2087,14 +2087,14 @@ namespace Torrozo.UI.RecipeEditor
                             // Reached the last step without a Loop End. The error is placed on
                             // that last cell, and j jumps to the end so no further start is looked
                             // for.
-                            if (k == RecipeRows[groupRowsCount].RecipeItems.Count - 1)
+                            if (k == RecipeRows[loopRowIndex].RecipeItems.Count - 1)
                             {
                                 j = k;
 
                                 string tmpErrInfo = "Loop End 缺失";
                                 cell.ErrInfo = tmpErrInfo;
                                 cell.Background = Brushes.Pink;
-                                Errors.Add(new Tuple<Int32, Int32, String, string>(groupRowsCount, k, cell.RecipeVariableDefine.FriendlyName, tmpErrInfo));
+                                Errors.Add(new Tuple<Int32, Int32, String, string>(loopRowIndex, k, cell.RecipeVariableDefine.FriendlyName, tmpErrInfo));
                             }
                         }
 
@@ -2352,41 +2352,41 @@ namespace Torrozo.UI.RecipeEditor
 
         private void CalcRecipeTime()
         {
-            var timeGroup = -1;
-            var groupGroup = -1;
+            var timeRowIndex = -1;
+            var loopRowIndex = -1;
 
             for (int i = 0; i < RecipeRows.Count; i++)
             {
                 if (RecipeRows[i].TechnicalName == "Time")
-                    timeGroup = i;
+                    timeRowIndex = i;
 
                 if (RecipeRows[i].TechnicalName == "Loop")
-                    groupGroup = i;
+                    loopRowIndex = i;
 
-                if (groupGroup != -1 && timeGroup != -1)
+                if (loopRowIndex != -1 && timeRowIndex != -1)
                     break;
             }
 
             TimeSpan ts = new TimeSpan();
             
-            for (int i = 0; i < RecipeRows[timeGroup].RecipeItems.Count; i++)
+            for (int i = 0; i < RecipeRows[timeRowIndex].RecipeItems.Count; i++)
             {
-                var groupCellValue = RecipeRows[groupGroup].RecipeItems[i].Value;
-                var isLoopStart = Regex.IsMatch(groupCellValue, @"^Loop\x20\d+$");
+                var loopCellValue = RecipeRows[loopRowIndex].RecipeItems[i].Value;
+                var isLoopStart = Regex.IsMatch(loopCellValue, @"^Loop\x20\d+$");
                 // A "Loop N" block's time is the sum of its steps up to Loop End, multiplied by N.
                 // Example: Loop 3 (00:01:00), 00:02:00, Loop End (00:00:30) adds 3 × 3:30 = 10:30.
                 // A block with no Loop End adds nothing, and i is left at the last step.
                 if (isLoopStart)
                 {
-                    var loops = Int32.Parse(groupCellValue.ToLower().Replace("loop", "").Replace(" ", ""));
+                    var loops = Int32.Parse(loopCellValue.ToLower().Replace("loop", "").Replace(" ", ""));
                     var tmpTS = new TimeSpan();
 
-                    for (var j = i; j < RecipeRows[timeGroup].RecipeItems.Count; j++)
+                    for (var j = i; j < RecipeRows[timeRowIndex].RecipeItems.Count; j++)
                     {
-                        groupCellValue = RecipeRows[groupGroup].RecipeItems[j].Value;
+                        loopCellValue = RecipeRows[loopRowIndex].RecipeItems[j].Value;
                         i = j;
 
-                        var cellValue1 = RecipeRows[timeGroup].RecipeItems[j].Value;
+                        var cellValue1 = RecipeRows[timeRowIndex].RecipeItems[j].Value;
                         string[] timeVals = cellValue1.Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
                         if (timeVals.Length == 3 )
                         {
@@ -2400,7 +2400,7 @@ namespace Torrozo.UI.RecipeEditor
                             }
                         }
 
-                        var isLoopEnd = Regex.IsMatch(groupCellValue, @"^Loop End$");
+                        var isLoopEnd = Regex.IsMatch(loopCellValue, @"^Loop End$");
                         if (isLoopEnd)
                         {
                             // Multiplying ticks keeps seconds exact for any loop count. TimeSpan
@@ -2412,7 +2412,7 @@ namespace Torrozo.UI.RecipeEditor
                 }
                 else
                 {
-                    var cellValue = RecipeRows[timeGroup].RecipeItems[i].Value;
+                    var cellValue = RecipeRows[timeRowIndex].RecipeItems[i].Value;
                     string[] timeVals = cellValue.Split(new[] {':'}, StringSplitOptions.RemoveEmptyEntries);
                     if (timeVals.Length == 3)
                     {
