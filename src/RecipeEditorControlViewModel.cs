@@ -317,7 +317,7 @@ namespace Torrozo.UI.RecipeEditor
             UndoList.Insert(0,new Tuple<string, string, ObservableCollection<RecipeRow>, Guid>(shortDescription, description, recipeRows, Guid.NewGuid()));
             // List<T> raises no change notifications, so a new instance is handed out before
             // PropertyChanged is raised for the list.
-            UndoList = new List<Tuple<string, string, ObservableCollection<RecipeRow>, Guid>>(UndoList.ToList());
+            UndoList = UndoList.ToList();
 
             // Any new edit discards the redo history.
             RedoList = new List<Tuple<string, string, ObservableCollection<RecipeRow>, Guid>>();
@@ -365,13 +365,13 @@ namespace Torrozo.UI.RecipeEditor
                     }
                 }
                 UndoList.Reverse();
-                UndoList = new List<Tuple<string, string, ObservableCollection<RecipeRow>, Guid>>(UndoList.ToList());
+                UndoList = UndoList.ToList();
 
                 // Redo entries hold the state after their action, so the rows jump straight to the
                 // chosen entry's snapshot.
                 RecipeRows = RedoList[redoIndex].Item3;
                 RedoList.RemoveRange(0,redoIndex+1);
-                RedoList = new List<Tuple<string, string, ObservableCollection<RecipeRow>, Guid>>(RedoList.ToList());
+                RedoList = RedoList.ToList();
 
                 RefreshDataGrid();
                 RefreshCellsDisplay(false);
@@ -426,13 +426,13 @@ namespace Torrozo.UI.RecipeEditor
                 }
                 
                 RedoList.Reverse();
-                RedoList = new List<Tuple<string, string, ObservableCollection<RecipeRow>, Guid>>(RedoList.ToList());
+                RedoList = RedoList.ToList();
 
                 // Restores the rows as they were before the chosen action. The snapshot collection
                 // itself becomes RecipeRows and is not copied.
                 RecipeRows = UndoList[undoIndex].Item3;
                 UndoList.RemoveRange(0, undoIndex + 1);
-                UndoList = new List<Tuple<string, string, ObservableCollection<RecipeRow>, Guid>>(UndoList.ToList());
+                UndoList = UndoList.ToList();
                 
                 RefreshDataGrid();
                 RefreshCellsDisplay(false);
@@ -545,7 +545,7 @@ namespace Torrozo.UI.RecipeEditor
                         // Attributes from Step, its children and its grandchildren are collected
                         // in document order. A name repeated across levels makes Add throw, and
                         // the whole export is reported as failed.
-                        foreach (XmlAttribute attribute in (stepNodes[i] as XmlElement).Attributes)
+                        foreach (XmlAttribute attribute in stepNodes[i].Attributes)
                         {
                             dic.Add(attribute.Name, attribute.Value);
                         }
@@ -566,8 +566,6 @@ namespace Torrozo.UI.RecipeEditor
                             }
                         }
 
-                        long cnt = dic.LongCount();
-                        
 
                         int j = 0;
                         foreach (var key in dic.Keys)
@@ -2327,7 +2325,6 @@ namespace Torrozo.UI.RecipeEditor
 
                 for (int i = 0; i < RecipeRows[0].RecipeItems.Count; i++)
                 {
-                    var columnsN = DataGridControl.Columns;
                     Column columnN = new Column();
                     columnN.Title = string.Format("【{0}】\r\n{1}", i + 1, RecipeRows[0].RecipeItems[i].Value);
                     columnN.FieldName = string.Format("RecipeItems[{0}]", i);
@@ -2336,7 +2333,7 @@ namespace Torrozo.UI.RecipeEditor
                     columnN.Width = 120;
                     columnN.MaxWidth = 120;
                     columnN.CellEditor = cellEditor;
-                    columnsN.Add(columnN);
+                    columns.Add(columnN);
                 }
 
                 // Undo, redo and load replace the RecipeRows collection, so the binding is told to
